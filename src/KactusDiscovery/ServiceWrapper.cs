@@ -1,0 +1,23 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Opens a session channel of contract T on the application server, over net.tcp at
+    /// net.tcp://valueA:valueB/ followed by the contract's name without its leading I.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; private set; }
+
+        /// <summary>
+        /// valueA is the server's IP or host name, valueB its port.
+        /// </summary>
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name.Substring(1));
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), address);
+            Channel = factory.CreateChannel();
+        }
+    }
+}
