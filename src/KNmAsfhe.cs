@@ -21,6 +21,7 @@ namespace KNmAsfheBD
         /// surfaces as a COMException from the catch-all handler.
         /// </summary>
         private ServiceReference.IKNmAsfheWCF com;
+        private ServiceWrapper<ServiceReference.IKNmAsfheWCF> factory;
         /// <summary>
         /// Last login payload, kept so InicializaServer can log in again with the same data after a
         /// reconnect.
@@ -60,7 +61,9 @@ namespace KNmAsfheBD
             //lee la ip y el puerto del servidor y lo asigna igual a comodin
             g_valueA = valueA;
             g_valueB = valueB;
-            ServiceWrapper<ServiceReference.IKNmAsfheWCF> factory = new ServiceWrapper<ServiceReference.IKNmAsfheWCF>(valueA, valueB);
+            if (factory != null)
+                factory.Abort();//libera el canal anterior y su fabrica antes de reconectar
+            factory = new ServiceWrapper<ServiceReference.IKNmAsfheWCF>(valueA, valueB);
             com = factory.Channel;
 
         }
@@ -328,17 +331,17 @@ namespace KNmAsfheBD
             }
             catch (CommunicationException e)
             {
-                // Connection problems during login are not raised. The method returns 0 and passes
-                // the error text through the out parameter instead.
+                // Connection problems during login are not raised. The method returns 1, as a refused
+                // login does, and passes the error text through the out parameter instead.
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {
@@ -564,7 +567,7 @@ namespace KNmAsfheBD
 
         /// <summary>
         /// A faulted channel can only be aborted, since Close on it throws; a channel in any other
-        /// state is closed normally.
+        /// state is closed normally, and aborted when the server is already gone.
         /// </summary>
         public void Dispose()
         {
@@ -573,7 +576,16 @@ namespace KNmAsfheBD
                 if (((System.ServiceModel.IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
                     ((System.ServiceModel.IClientChannel)com).Abort();
                 else
-                    ((System.ServiceModel.IClientChannel)com).Close();
+                {
+                    try
+                    {
+                        ((System.ServiceModel.IClientChannel)com).Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        ((System.ServiceModel.IClientChannel)com).Abort();
+                    }
+                }
             }
         }
 

@@ -8,6 +8,7 @@ namespace KactusDiscovery
     /// </summary>
     public class ServiceWrapper<T>
     {
+        private ChannelFactory<T> factory;
         public T Channel { get; private set; }
 
         /// <summary>
@@ -16,8 +17,16 @@ namespace KactusDiscovery
         public ServiceWrapper(string valueA, string valueB)
         {
             EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name.Substring(1));
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), address);
+            factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), address);
             Channel = factory.CreateChannel();
+        }
+
+        /// <summary>
+        /// Aborts the factory and with it the channel it opened.
+        /// </summary>
+        public void Abort()
+        {
+            factory.Abort();
         }
     }
 }

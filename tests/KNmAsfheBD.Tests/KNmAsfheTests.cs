@@ -42,7 +42,7 @@ namespace KNmAsfheBD.Tests
                 server.Set_Appserver("127.0.0.1", AppServerFixture.PuertoLibre());
                 object dataOut;
                 string txtError;
-                Assert.Equal(0, server.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out txtError));
+                Assert.Equal(1, server.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out txtError));
                 Assert.False(string.IsNullOrEmpty(txtError));
             }
         }
@@ -149,7 +149,7 @@ namespace KNmAsfheBD.Tests
         [Fact]
         public void LostConnection_RetriesOnlyWhereMeant()
         {
-            // The two channels that are not retried stay broken, and closing one of them throws.
+            // The two channels that are not retried stay broken, and are still disposed without error.
             KNmAsfhe execute = Conectado();
             KNmAsfhe generic = Conectado();
             using (KNmAsfhe sql = Conectado())
@@ -170,6 +170,8 @@ namespace KNmAsfheBD.Tests
             object generico;
             Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente",
                 Assert.Throws<COMException>(() => generic.Generic(new object[0], out generico)).Message);
+            execute.Dispose();
+            generic.Dispose();
         }
 
         [Fact]
