@@ -29,8 +29,8 @@ namespace KNmAsfheBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         /// <summary>
         /// Text sent to the caller when a session is lost and not retried, asking the user to log
         /// in again.
@@ -45,7 +45,7 @@ namespace KNmAsfheBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // A login result of 1 is treated as failure here and aborts the retry; any other value
             // lets the retry go ahead.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -56,14 +56,14 @@ namespace KNmAsfheBD
         /// Stores both values so a later reconnect can rebuild the channel without the caller
         /// supplying them again.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
             //lee la ip y el puerto del servidor y lo asigna igual a comodin
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
             if (factory != null)
                 factory.Abort();//libera el canal anterior y su fabrica antes de reconectar
-            factory = new ServiceWrapper<ServiceReference.IKNmAsfheWCF>(valueA, valueB);
+            factory = new ServiceWrapper<ServiceReference.IKNmAsfheWCF>(pStServidor, pStPuerto);
             com = factory.Channel;
 
         }

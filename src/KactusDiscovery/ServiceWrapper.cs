@@ -4,7 +4,7 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Opens a session channel of contract T on the application server, over net.tcp at
-    /// net.tcp://valueA:valueB/ followed by the contract's name without its leading I.
+    /// net.tcp://servidor:puerto/ followed by the contract's name without its leading I.
     /// </summary>
     public class ServiceWrapper<T>
     {
@@ -12,11 +12,11 @@ namespace KactusDiscovery
         public T Channel { get; private set; }
 
         /// <summary>
-        /// valueA is the server's IP or host name, valueB its port.
+        /// servidor is the server's IP or host name, puerto its port.
         /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string puerto)
         {
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name.Substring(1));
+            EndpointAddress address = new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name.Substring(1));
             factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), address);
             Channel = factory.CreateChannel();
         }
