@@ -470,8 +470,7 @@ namespace KNmAsfheBD
             try
             {
                 Object[] DataIN = (Object[])pDataIN;
-                int tmp = com.GenerarRMT(DataIN);
-                return tmp;
+                return com.GenerarRMT(DataIN);
             }
             catch (FaultException ee)
             {
